@@ -16,7 +16,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Devices;
 using System.IO;
 using System.Windows.Media.Imaging;
-using MagneticDeclinationLibrary;
 using NewZealandTidesLibrary;
 using Microsoft.Xna.Framework.Media; 
 using Matrix = Microsoft.Xna.Framework.Matrix;

@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
-using CalibratedCompassApp.Resources;
 using Microsoft.Xna.Framework;
 using SolarCalculator.Sensors;
 
@@ -32,10 +31,9 @@ namespace CalibratedCompassApp.Controls
                 this.imageBrush1.ImageSource = (new ImageSourceConverter()).ConvertFromString("/Resources/Images/CompassRoseBlack.png") as ImageSource;
             }
 
-            // Starts on corrected true north, although ActualMagneticDeclination is set to null
-            // just below, so until a declination is given the corrected heading equals the phone's
-            // true heading.
-            this.OrientateTo = CompassDialControl.Orientation.CorrectedTrueNorth;
+            // Starts in the mode kept in App.OrientationMode; until a declination is given (it is
+            // set to null just below) the corrected heading equals the phone's true heading.
+            this.OrientateTo = App.OrientationMode;
 
             this.ActualMagneticDeclination = null;
 
@@ -388,8 +386,9 @@ namespace CalibratedCompassApp.Controls
 
         private string CompassBoxing(double bearing)
         {
-            // Each of the 32 points covers 11°, and the first covers ±5.5° around north.
-            double increment = 11d;
+            // Each of the 32 points covers 360/32 = 11.25°, and the first covers ±5.625° around
+            // north.
+            double increment = 360d / 32;
             double halfIncrement = increment / 2;
 
             int index = 1;
@@ -399,8 +398,8 @@ namespace CalibratedCompassApp.Controls
             }
             else
             {
-                // Moves index forward until the bearing lies in that point's span; 50° stops at 5,
-                // since 50 > 49.5 but not > 60.5.
+                // Moves index forward until the bearing lies in that point's span; 50° stops at 4,
+                // since 50 > 39.375 but not > 50.625.
                 while (bearing > halfIncrement + index * increment)
                 {
                     index++;
@@ -412,10 +411,9 @@ namespace CalibratedCompassApp.Controls
 	                                    "E",   "EbS", "ESE", "SEbE",
 	                                    "SE",  "SEbS", "SSE", "SbE",
 	                                    "S",   "SbW", "SSW", "SWbS",
-	                                    "SW",  "SWbW", "SW", "SWbW",
-	                                    "WSW",  "WbS", "W", "WbN",
-	                                    "WNW",  "NWbN", "NW", "NWbN",
-	                                    "NNW",  "NbW"
+	                                    "SW",  "SWbW", "WSW", "WbS",
+	                                    "W",   "WbN", "WNW", "NWbW",
+	                                    "NW",  "NWbN", "NNW", "NbW"
                                 };
             return directions[index];
         }

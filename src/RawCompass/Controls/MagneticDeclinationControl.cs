@@ -209,7 +209,7 @@ namespace RawCompass.Controls
         {
             switch (e.Status)
             {
-                case GeoPositionStatus.Ready:
+                case GeoPositionStatus.Disabled:
                     if (watcher.Permission == GeoPositionPermission.Denied)
                     {
                         MessageBox.Show("you have denied this application access to location.");
@@ -222,10 +222,10 @@ namespace RawCompass.Controls
                 case GeoPositionStatus.Initializing:
                     // location is initializing
                     break;
-                case GeoPositionStatus.Disabled:
+                case GeoPositionStatus.NoData:
                     MessageBox.Show("location data is not available.");
                     break;
-                case GeoPositionStatus.NoData:
+                case GeoPositionStatus.Ready:
                     break;
             }
         }
