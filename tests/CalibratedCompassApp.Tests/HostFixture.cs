@@ -1,6 +1,11 @@
 using System;
+using System.Collections;
 using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows;
 using PhoneHost;
+using SolarCalculator.Sensors;
 using Xunit;
 
 // The tests share Application.Current and the phone's statics, so they run one at a time.
@@ -23,7 +28,41 @@ namespace CalibratedCompassApp.Tests
                     Directory.Delete(folder, true);
                 }
             }
+            return NewProcess();
+        }
+
+        /// <summary>A new run of the host: the app's statics as a new process has them.</summary>
+        public static HostRun NewProcess()
+        {
+            var history = typeof(MockCompassReading).GetField("lastCompassReadings", BindingFlags.NonPublic | BindingFlags.Static);
+            ((IList)history.GetValue(null)).Clear();
+            App.UseLocationServices = false;
+            App.MagneticDeclinationModelValue = default;
+            App.OrientationMode = default;
             return new HostRun();
+        }
+
+        /// <summary>
+        /// A fresh phone whose app was set, on its settings page, to use the location and the model
+        /// at that list index, then closed and started again.
+        /// </summary>
+        public static HostRun WithLocation(int model)
+        {
+            Fresh().Run("answer ok", "launch", "check chkUseDeviceLocation on", "select lstModel " + model, "back", "back");
+            var run = NewProcess();
+            run.Run("answer cancel", "launch");
+            return run;
+        }
+
+        /// <summary>The last line printed that names the element.</summary>
+        public static string Line(string output, string element)
+        {
+            return output.Split('\n').LastOrDefault(l => l.Contains(element))?.Trim();
+        }
+
+        public T Element<T>(string name) where T : FrameworkElement
+        {
+            return (T)this.Phone.CurrentPage.FindName(name);
         }
 
         public string Run(params string[] lines)
