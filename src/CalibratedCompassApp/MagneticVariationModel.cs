@@ -101,8 +101,13 @@ public class MagneticVariationModel
             dp[n, n] = k * (ct * p[n - 1, n - 1] + st * dp[n - 1, n - 1]);
             for (int m = 0; m < n; m++)
             {
-                double back = n - 2 >= m ? Math.Sqrt((n - 1.0) * (n - 1) - m * m) : 0;
-                double p2 = n - 2 >= m ? p[n - 2, m] : 0, dp2 = n - 2 >= m ? dp[n - 2, m] : 0;
+                double back = 0, p2 = 0, dp2 = 0;
+                if (n - 2 >= m)
+                {
+                    back = Math.Sqrt((n - 1.0) * (n - 1) - m * m);
+                    p2 = p[n - 2, m];
+                    dp2 = dp[n - 2, m];
+                }
                 double norm = Math.Sqrt(1.0 * n * n - m * m);
                 p[n, m] = ((2 * n - 1) * ct * p[n - 1, m] - back * p2) / norm;
                 dp[n, m] = ((2 * n - 1) * (ct * dp[n - 1, m] - st * p[n - 1, m]) - back * dp2) / norm;

@@ -51,20 +51,20 @@ namespace CalibratedCompassApp.Tests
             var correction = 360 - App.CompassCorrection.Value;
 
             // East is drawn at 90 + 340.4 = 430.4, past 360: at 70.4.
-            var output = run.Run(FormattableString("aim {0:0.###} 0", correction), "wait 100", "show");
+            var output = run.Run(Aim(correction), "wait 100", "show");
             Assert.Equal("ProjectedUiElement at 400,240", LabelPlace(output, "N"));
-            output = run.Run(FormattableString("aim {0:0.###} 0", (90 + correction) % 360), "wait 100", "show");
+            output = run.Run(Aim((90 + correction) % 360), "wait 100", "show");
             Assert.Equal("ProjectedUiElement at 400,240", LabelPlace(output, "E"));
 
             output = run.Run("click magnetic", "aim 0 0", "wait 100", "show");
             Assert.Equal("ProjectedUiElement at 400,240", LabelPlace(output, "N"));
-            output = run.Run("click true north", FormattableString("aim {0:0.###} 0", correction), "wait 100", "show");
+            output = run.Run("click true north", Aim(correction), "wait 100", "show");
             Assert.Equal("ProjectedUiElement at 400,240", LabelPlace(output, "N"));
         }
 
-        private static string FormattableString(string format, double value)
+        private static string Aim(double azimuth)
         {
-            return string.Format(System.Globalization.CultureInfo.InvariantCulture, format, value);
+            return string.Format(System.Globalization.CultureInfo.InvariantCulture, "aim {0:0.###} 0", azimuth);
         }
 
         [Theory]
