@@ -7,6 +7,14 @@ namespace CalibratedCompassApp.Tests
 {
     public class DeclinationTests
     {
+        /// <summary>The declination text the main page shows today at a position, from the bundled IGRF-11 model.</summary>
+        internal static string ShownToday(double latitude, double longitude)
+        {
+            var stream = File.OpenRead(Path.Combine(AppContext.BaseDirectory, "Data", "IGRF11.COF"));
+            var result = new MagneticVariationModel(new StreamResourceInfo(stream, null)).Calc_MagVar(DateTime.Now, latitude, longitude, 0);
+            return string.Format("{0:0.0}°", result.Declination);
+        }
+
         [Fact]
         public void AFixShowsThePositionAndDeclinationAndCorrectsTheDial()
         {
@@ -14,7 +22,7 @@ namespace CalibratedCompassApp.Tests
             var output = run.Run("position -41.29 174.78 0", "wait 200", "compass 100 103 5", "wait 200", "show");
 
             Assert.Equal("TextBlock #latitudeValueTextBlock \"S41°17'24\" E174°46'48\"\"", HostRun.Line(output, "#latitudeValueTextBlock"));
-            Assert.Equal("TextBlock #declinationValueTextBlock \"22.6°\"", HostRun.Line(output, "#declinationValueTextBlock"));
+            Assert.Equal("TextBlock #declinationValueTextBlock \"" + ShownToday(-41.29, 174.78) + "\"", HostRun.Line(output, "#declinationValueTextBlock"));
             Assert.Matches("TextBlock #perYearValueTextBlock \"0\\.0\\d+° per year\"", HostRun.Line(output, "#perYearValueTextBlock"));
             Assert.DoesNotContain("MessageBox", output);
             Assert.Contains("TextBlock #magnecticDeclinationLabel \"corrected true\"", output);
@@ -23,9 +31,9 @@ namespace CalibratedCompassApp.Tests
 
             // The watcher stops after each fix; the location button asks for a new one.
             output = run.Run("position 0 0 0", "wait 100", "show");
-            Assert.Equal("TextBlock #declinationValueTextBlock \"22.6°\"", HostRun.Line(output, "#declinationValueTextBlock"));
+            Assert.Equal("TextBlock #declinationValueTextBlock \"" + ShownToday(-41.29, 174.78) + "\"", HostRun.Line(output, "#declinationValueTextBlock"));
             output = run.Run("click location", "position 0 0 0", "wait 100", "show");
-            Assert.Equal("TextBlock #declinationValueTextBlock \"-3.8°\"", HostRun.Line(output, "#declinationValueTextBlock"));
+            Assert.Equal("TextBlock #declinationValueTextBlock \"" + ShownToday(0, 0) + "\"", HostRun.Line(output, "#declinationValueTextBlock"));
 
             output = run.Run("click details", "show");
             Assert.DoesNotContain("#magneticDeclinationControl1", output);

@@ -33,9 +33,10 @@ namespace CalibratedCompassApp.Tests
         public void AFixShowsWhatTheServiceAnswers()
         {
             var run = HostRun.WithLocation(2);
-            var output = RunThroughService(run, "22.6°", "position -41.29 174.78 0");
+            var expected = DeclinationTests.ShownToday(-41.29, 174.78);
+            var output = RunThroughService(run, expected, "position -41.29 174.78 0");
             Assert.Equal("TextBlock #latitudeValueTextBlock \"S41°17'24\" E174°46'48\"\"", HostRun.Line(output, "#latitudeValueTextBlock"));
-            Assert.Equal("TextBlock #declinationValueTextBlock \"22.6°\"", HostRun.Line(output, "#declinationValueTextBlock"));
+            Assert.Equal("TextBlock #declinationValueTextBlock \"" + expected + "\"", HostRun.Line(output, "#declinationValueTextBlock"));
             Assert.DoesNotContain("MessageBox", output);
         }
 
