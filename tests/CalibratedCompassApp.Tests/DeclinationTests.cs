@@ -7,12 +7,17 @@ namespace CalibratedCompassApp.Tests
 {
     public class DeclinationTests
     {
+        /// <summary>The model built from one of the app's bundled coefficient files.</summary>
+        private static MagneticVariationModel Model(string file)
+        {
+            var stream = File.OpenRead(Path.Combine(AppContext.BaseDirectory, "Data", file));
+            return new MagneticVariationModel(new StreamResourceInfo(stream, null));
+        }
+
         /// <summary>The declination text the main page shows today at a position, from the bundled IGRF-11 model.</summary>
         internal static string ShownToday(double latitude, double longitude)
         {
-            var stream = File.OpenRead(Path.Combine(AppContext.BaseDirectory, "Data", "IGRF11.COF"));
-            var result = new MagneticVariationModel(new StreamResourceInfo(stream, null)).Calc_MagVar(DateTime.Now, latitude, longitude, 0);
-            return string.Format("{0:0.0}°", result.Declination);
+            return string.Format("{0:0.0}°", Model("IGRF11.COF").Calc_MagVar(DateTime.Now, latitude, longitude, 0).Declination);
         }
 
         [Fact]
@@ -57,9 +62,7 @@ namespace CalibratedCompassApp.Tests
         [InlineData("WMM2010.COF", 2010, 1, 1, 0, -80, 240, 70.21, double.NaN)]
         public void ModelsGiveThePublishedDeclinations(string file, int year, int month, int day, double altitude, double latitude, double longitude, double declination, double change)
         {
-            var stream = File.OpenRead(Path.Combine(AppContext.BaseDirectory, "Data", file));
-            var model = new MagneticVariationModel(new StreamResourceInfo(stream, null));
-            var result = model.Calc_MagVar(new DateTime(year, month, day), latitude, longitude, altitude);
+            var result = Model(file).Calc_MagVar(new DateTime(year, month, day), latitude, longitude, altitude);
             Assert.InRange(result.Declination, declination - 0.02, declination + 0.02);
             if (!double.IsNaN(change))
             {
