@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Net;
 using DeclinationService;
 using Xunit;
@@ -29,15 +30,27 @@ namespace CalibratedCompassApp.Tests
             }
         }
 
-        [Fact]
-        public void AFixShowsWhatTheServiceAnswers()
+        [Theory]
+        [InlineData("")]
+        [InlineData("de-DE")]
+        public void AFixShowsWhatTheServiceAnswers(string culture)
         {
-            var run = HostRun.WithLocation(2);
-            var expected = DeclinationTests.ShownToday(-41.29, 174.78);
-            var output = RunThroughService(run, expected, "position -41.29 174.78 0");
-            Assert.Equal("TextBlock #latitudeValueTextBlock \"S41°17'24\" E174°46'48\"\"", HostRun.Line(output, "#latitudeValueTextBlock"));
-            Assert.Equal("TextBlock #declinationValueTextBlock \"" + expected + "\"", HostRun.Line(output, "#declinationValueTextBlock"));
-            Assert.DoesNotContain("MessageBox", output);
+            var saved = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = CultureInfo.DefaultThreadCurrentCulture = new CultureInfo(culture);
+            try
+            {
+                var run = HostRun.WithLocation(2);
+                var expected = DeclinationTests.ShownToday(-41.29, 174.78);
+                var output = RunThroughService(run, expected, "position -41.29 174.78 0");
+                Assert.Equal("TextBlock #latitudeValueTextBlock \"S41°17'24\" E174°46'48\"\"", HostRun.Line(output, "#latitudeValueTextBlock"));
+                Assert.Equal("TextBlock #declinationValueTextBlock \"" + expected + "\"", HostRun.Line(output, "#declinationValueTextBlock"));
+                Assert.DoesNotContain("MessageBox", output);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = saved;
+                CultureInfo.DefaultThreadCurrentCulture = null;
+            }
         }
 
         [Fact]

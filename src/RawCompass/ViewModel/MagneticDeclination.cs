@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.Device.Location;
+using System.Globalization;
 using System.IO;
 using System.Net;
 using System.Windows;
@@ -171,7 +172,7 @@ namespace RawCompass.ViewModel
             var forecastUri = new UriBuilder("http://www.ngdc.noaa.gov/geomag-web/calculators/calculateDeclination?lat1=40&lon1=-105.25&resultFormat=xml");
             // Replacing Query drops the sample coordinates in the base address, so only the
             // current position is sent.
-            forecastUri.Query = "lat1=" + location.Latitude + "&lon1=" + location.Longitude + "&resultFormat=xml";
+            forecastUri.Query = "lat1=" + location.Latitude.ToString(CultureInfo.InvariantCulture) + "&lon1=" + location.Longitude.ToString(CultureInfo.InvariantCulture) + "&resultFormat=xml";
             var forecastAsync = (HttpWebRequest)HttpWebRequest.Create(forecastUri.Uri);
 
             var forecastState = new ForecastUpdateState();
@@ -209,8 +210,11 @@ namespace RawCompass.ViewModel
 
             try
             {
-                var stream = forecastState.AsyncResponse.GetResponseStream();
-                var response = XElement.Load(stream);
+                XElement response;
+                using (var stream = forecastState.AsyncResponse.GetResponseStream())
+                {
+                    response = XElement.Load(stream);
+                }
                 var forecast = response.Descendants("result").FirstOrDefault();
                 // A reply without a result element is treated as a service failure.
                 if (forecast == null)
@@ -225,12 +229,14 @@ namespace RawCompass.ViewModel
                 dateString = dateString.Trim();
                 // Location is reset to the coordinates echoed by the service rather than the ones
                 // sent.
-                double latitude = Double.Parse((string)forecast.Element("latitude"));
-                double longitude = Double.Parse((string)forecast.Element("longitude"));
+                double latitude = Double.Parse((string)forecast.Element("latitude"), CultureInfo.InvariantCulture);
+                double longitude = Double.Parse((string)forecast.Element("longitude"), CultureInfo.InvariantCulture);
                 // The service gives no elevation units here, so a fixed value is stored.
                 string elevationunits = "0";
-                string declination = (string)forecast.Element("declination");
-                string declination_sv = (string)forecast.Element("declination_sv");
+                // The service's numbers are read in its own format and kept in this device's, as
+                // the offline models keep them.
+                string declination = Double.Parse((string)forecast.Element("declination"), CultureInfo.InvariantCulture).ToString();
+                string declination_sv = Double.Parse((string)forecast.Element("declination_sv"), CultureInfo.InvariantCulture).ToString();
                 GeoCoordinate location = new GeoCoordinate(latitude, longitude);
 
                 // Dispatch to main thread to update
@@ -247,7 +253,10 @@ namespace RawCompass.ViewModel
             }
             catch (FormatException )
             {
-                // do nothing
+                Deployment.Current.Dispatcher.BeginInvoke(() =>
+                {
+                    MessageBox.Show("Web service request failed", "Magnetic Declination", MessageBoxButton.OK);
+                });
             }
         }
 
