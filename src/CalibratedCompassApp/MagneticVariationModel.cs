@@ -68,8 +68,8 @@ public class MagneticVariationModel
     }
 
     /// <summary>
-    /// The declination at a geodetic (WGS-84) position, altitude in metres, on the date, and its
-    /// yearly change.
+    /// The declination at a geodetic (WGS-84) position, altitude in metres (sea level when the
+    /// position's altitude is unknown, NaN), on the date, and its yearly change.
     /// </summary>
     public MAGVARRESULT Calc_MagVar(DateTime date, double latitude, double longitude, double altitude)
     {
@@ -78,7 +78,7 @@ public class MagneticVariationModel
 
         // Geodetic to geocentric: radius r, cos/sin of the colatitude, and the angle between the
         // two local verticals.
-        double alt = altitude / 1000, lat = latitude * Math.PI / 180, lon = longitude * Math.PI / 180;
+        double alt = double.IsNaN(altitude) ? 0 : altitude / 1000, lat = latitude * Math.PI / 180, lon = longitude * Math.PI / 180;
         double a2 = A * A, b2 = B * B, clat = Math.Cos(lat), slat = Math.Sin(lat);
         double q = Math.Sqrt(a2 * clat * clat + b2 * slat * slat);
         double q1 = alt * q;

@@ -1,6 +1,8 @@
 using System;
+using System.Device.Location;
 using System.IO;
 using System.Windows.Resources;
+using RawCompass.Controls;
 using Xunit;
 
 namespace CalibratedCompassApp.Tests
@@ -39,6 +41,11 @@ namespace CalibratedCompassApp.Tests
             Assert.Equal("TextBlock #declinationValueTextBlock \"" + ShownToday(-41.29, 174.78) + "\"", HostRun.Line(output, "#declinationValueTextBlock"));
             output = run.Run("click location", "position 0 0 0", "wait 100", "show");
             Assert.Equal("TextBlock #declinationValueTextBlock \"" + ShownToday(0, 0) + "\"", HostRun.Line(output, "#declinationValueTextBlock"));
+
+            // A position handed to the control directly is worked out and shown the same way.
+            run.Element<MagneticDeclinationControl>("magneticDeclinationControl1").CurrentLocationCheck(new GeoCoordinate(-41.29, 174.78));
+            output = run.Run("show");
+            Assert.Equal("TextBlock #declinationValueTextBlock \"" + ShownToday(-41.29, 174.78) + "\"", HostRun.Line(output, "#declinationValueTextBlock"));
 
             output = run.Run("click details", "show");
             Assert.DoesNotContain("#magneticDeclinationControl1", output);

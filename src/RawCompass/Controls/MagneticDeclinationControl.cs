@@ -199,6 +199,7 @@ namespace RawCompass.Controls
             
             Location = location;
             MagneticDeclination = new MagneticDeclination(Location);
+            MagneticDeclination.PropertyChanged += MagneticDeclination_PropertyChanged;
            
             MagneticDeclination.GetForecast(location);
                 
