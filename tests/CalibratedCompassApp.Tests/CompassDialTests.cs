@@ -61,15 +61,19 @@ namespace CalibratedCompassApp.Tests
         }
 
         [Theory]
-        [InlineData(355, 5, 356.5)]
-        [InlineData(5, 355, 3.5)]
-        public void SmoothingGoesTheShortWayAcrossNorth(double from, double to, double smoothed)
+        [InlineData(355, 5, 356.5, 3)]
+        [InlineData(5, 355, 3.5, 357)]
+        public void SmoothingGoesTheShortWayAcrossNorth(double from, double to, double smoothed, double filtered)
         {
             var last = new MockCompassReading(from, from, 5, default, default, 0);
             var next = new MockCompassReading(to, to, 5, default, default, 0);
             var result = MockCompassReading.MovingAverage(new List<MockCompassReading>(), next, last).Value;
             Assert.Equal(smoothed, result.MagneticHeading, 6);
             Assert.Equal(smoothed, result.TrueHeading, 6);
+
+            result = MockCompassReading.LowPassFilter(last, next).Value;
+            Assert.Equal(filtered, result.MagneticHeading, 6);
+            Assert.Equal(filtered, result.TrueHeading, 6);
         }
 
         [Fact]
@@ -84,6 +88,10 @@ namespace CalibratedCompassApp.Tests
             Assert.Equal("TextBlock #bearingTextBlock \"103°\"", HostRun.Line(output, "#bearingTextBlock"));
             output = run.Run("tap compassDail", "wait 100", "show");
             Assert.Equal("TextBlock #bearingTextBlock \"123°\"", HostRun.Line(output, "#bearingTextBlock"));
+
+            // A westerly declination reported by the phone is taken off with its sign.
+            output = run.Run("compass 40 37 5", "wait 100", "show");
+            Assert.Equal("TextBlock #bearingTextBlock \"63°\"", HostRun.Line(output, "#bearingTextBlock"));
         }
     }
 }

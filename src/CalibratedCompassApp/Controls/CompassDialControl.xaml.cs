@@ -144,12 +144,12 @@ namespace CalibratedCompassApp.Controls
                 if (ActualMagneticDeclination.HasValue)
                 {
                     // Both branches of the conditional are the same, so the result is trueHeading
-                    // - |reported declination| + ActualMagneticDeclination. Example: true 100,
-                    // reported 3, actual 10 gives 107.
-                    calculatedTrueHeading = (((ActualMagneticDeclination.Value > 0 ? this.trueHeading - Math.Abs(magneticDeclination) : this.trueHeading - Math.Abs(magneticDeclination)) + ActualMagneticDeclination.Value)) % 360;
+                    // - reported declination + ActualMagneticDeclination. Example: true 100,
+                    // reported 3, actual 10 gives 107; true 94, reported -6, actual 10 gives 110.
+                    calculatedTrueHeading = (((ActualMagneticDeclination.Value > 0 ? this.trueHeading - magneticDeclination : this.trueHeading - magneticDeclination) + ActualMagneticDeclination.Value)) % 360;
                     // The correction is shared through App so other pages can apply the same
                     // offset.
-                    App.CompassCorrection = ActualMagneticDeclination.Value - Math.Abs(magneticDeclination);
+                    App.CompassCorrection = ActualMagneticDeclination.Value - magneticDeclination;
                     // C# % keeps the sign of the dividend, so a negative result is moved into
                     // 0..360 here; e.g. -5 becomes 355.
                     if (calculatedTrueHeading < 0)

@@ -79,11 +79,10 @@ namespace SolarCalculator.Sensors
        {
            get
            {
-               // Math.Sin and Math.Cos take radians, but MagneticHeading is treated as degrees in
-               // the rest of this code.
+               // Math.Sin and Math.Cos take radians, and MagneticHeading is in degrees.
                return new Vector2(
-                (float)Math.Sin(this.MagneticHeading),
-                (float)Math.Cos(this.MagneticHeading));
+                (float)Math.Sin(MathHelper.ToRadians((float)this.MagneticHeading)),
+                (float)Math.Cos(MathHelper.ToRadians((float)this.MagneticHeading)));
            }
            internal set
            {
@@ -127,7 +126,7 @@ namespace SolarCalculator.Sensors
            if (MockCompassWrapper.MagneticDeclination.HasValue)
            {
                this.MagneticDeclination = MockCompassWrapper.MagneticDeclination.Value;
-               this.TrueHeading = (this.MagneticHeading + MockCompassWrapper.MagneticDeclination.Value) % 360;
+               this.TrueHeading = (this.MagneticHeading + MockCompassWrapper.MagneticDeclination.Value + 360) % 360;
            }
        }
 
@@ -159,7 +158,7 @@ namespace SolarCalculator.Sensors
            // The step is between -0.9 and 1.1 degrees, so the simulated heading usually drifts
            // upward.
            var mh = Math.Sin((Math.PI * 5.0) * rnd.NextDouble()) + 0.1;
-           var magHeading = (lastCompassReading.MagneticHeading + mh) % 360;
+           var magHeading = (lastCompassReading.MagneticHeading + mh + 360) % 360;
            this.MagneticHeading = magHeading;
            this.SetTrueHeading();
            // Accuracy rises by 0.1 each tick and wraps back to 0 at 20, so the calibration display
@@ -260,15 +259,15 @@ namespace SolarCalculator.Sensors
            }
            var magneticHeading = 0.0;
            var trueHeading = 0.0;
+           // Each heading is summed as its signed difference from the newest one, so headings on
+           // either side of north average to north rather than toward 180.
            foreach (var l in lastCompassReadings)
            {
-               magneticHeading += l.MagneticHeading;
-               trueHeading += l.TrueHeading;
+               magneticHeading += (l.MagneticHeading - mockCompassReading.MagneticHeading + 540.0) % 360.0 - 180.0;
+               trueHeading += (l.TrueHeading - mockCompassReading.TrueHeading + 540.0) % 360.0 - 180.0;
            }
-           // A plain arithmetic mean; headings on either side of north average toward 180 rather
-           // than 0.
-           magneticHeading = (magneticHeading / (float)lastCompassReadings.Count) % 360.0;
-           trueHeading = (trueHeading / (float)lastCompassReadings.Count) % 360.0;
+           magneticHeading = (mockCompassReading.MagneticHeading + magneticHeading / (float)lastCompassReadings.Count + 360.0) % 360.0;
+           trueHeading = (mockCompassReading.TrueHeading + trueHeading / (float)lastCompassReadings.Count + 360.0) % 360.0;
            var ret = new MockCompassReading(
                 magneticHeading,
                 trueHeading,
@@ -286,8 +285,15 @@ namespace SolarCalculator.Sensors
            {
                return mockCompassReading;
            }
+           // Each new heading moves a fifth of the way toward the last one, the short way across
+           // north; the new reading's other values are kept.
            var smooth = new MockCompassReading(
-               mockCompassReading.MagneticHeading + 0.2 * (lastCompassReading.Value.MagneticHeading - mockCompassReading.MagneticHeading)
+               (mockCompassReading.MagneticHeading + 0.2 * ((lastCompassReading.Value.MagneticHeading - mockCompassReading.MagneticHeading + 540.0) % 360.0 - 180.0) + 360.0) % 360.0,
+               (mockCompassReading.TrueHeading + 0.2 * ((lastCompassReading.Value.TrueHeading - mockCompassReading.TrueHeading + 540.0) % 360.0 - 180.0) + 360.0) % 360.0,
+               mockCompassReading.HeadingAccuracy,
+               mockCompassReading.MagnetometerReading,
+               mockCompassReading.Timestamp,
+               mockCompassReading.MagneticDeclination
                );
            return smooth;
        }
