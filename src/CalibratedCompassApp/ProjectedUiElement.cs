@@ -59,14 +59,13 @@ namespace CalibratedCompassApp
             {
                 return (int)GetValue(Canvas.ZIndexProperty);
             }
-            // Whatever value is assigned, the stored Z index is always 11.
             set
             {
                 if (this.isExistingElement)
                 {
-                    existingElement.SetValue(Canvas.ZIndexProperty, 11);
+                    existingElement.SetValue(Canvas.ZIndexProperty, value);
                 }
-                SetValue(Canvas.ZIndexProperty, 11);
+                SetValue(Canvas.ZIndexProperty, value);
             }
         }
 
