@@ -263,8 +263,8 @@ namespace SolarCalculator.Sensors
            // either side of north average to north rather than toward 180.
            foreach (var l in lastCompassReadings)
            {
-               magneticHeading += (l.MagneticHeading - mockCompassReading.MagneticHeading + 540.0) % 360.0 - 180.0;
-               trueHeading += (l.TrueHeading - mockCompassReading.TrueHeading + 540.0) % 360.0 - 180.0;
+               magneticHeading += Turn(mockCompassReading.MagneticHeading, l.MagneticHeading);
+               trueHeading += Turn(mockCompassReading.TrueHeading, l.TrueHeading);
            }
            magneticHeading = (mockCompassReading.MagneticHeading + magneticHeading / (float)lastCompassReadings.Count + 360.0) % 360.0;
            trueHeading = (mockCompassReading.TrueHeading + trueHeading / (float)lastCompassReadings.Count + 360.0) % 360.0;
@@ -288,14 +288,20 @@ namespace SolarCalculator.Sensors
            // Each new heading moves a fifth of the way toward the last one, the short way across
            // north; the new reading's other values are kept.
            var smooth = new MockCompassReading(
-               (mockCompassReading.MagneticHeading + 0.2 * ((lastCompassReading.Value.MagneticHeading - mockCompassReading.MagneticHeading + 540.0) % 360.0 - 180.0) + 360.0) % 360.0,
-               (mockCompassReading.TrueHeading + 0.2 * ((lastCompassReading.Value.TrueHeading - mockCompassReading.TrueHeading + 540.0) % 360.0 - 180.0) + 360.0) % 360.0,
+               (mockCompassReading.MagneticHeading + 0.2 * Turn(mockCompassReading.MagneticHeading, lastCompassReading.Value.MagneticHeading) + 360.0) % 360.0,
+               (mockCompassReading.TrueHeading + 0.2 * Turn(mockCompassReading.TrueHeading, lastCompassReading.Value.TrueHeading) + 360.0) % 360.0,
                mockCompassReading.HeadingAccuracy,
                mockCompassReading.MagnetometerReading,
                mockCompassReading.Timestamp,
                mockCompassReading.MagneticDeclination
                );
            return smooth;
+       }
+
+       /// <summary>The signed turn from one heading to another the short way, -180 to 180 degrees.</summary>
+       private static double Turn(double from, double to)
+       {
+           return (to - from + 540.0) % 360.0 - 180.0;
        }
 
        private static float NextFloat(Random random)
