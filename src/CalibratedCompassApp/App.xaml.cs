@@ -15,13 +15,13 @@ namespace CalibratedCompassApp
         /// <summary>
         /// The name of the "UseLocationServices" key in the IsolatedStorageSettings dictionary.
         /// </summary>
-        private string lastMessageKey = "lastMessage";
+        private string useLocationServicesKey = "lastMessage";
         /// <summary>
         /// Keys in isolated storage settings; renaming one makes earlier saved values unreadable
         /// and resets that setting to its default.
         /// </summary>
         private string magneticVariationModelKey = "MagneticVariationModel";
-        private string orientationMode = "OrientationMode";
+        private string orientationModeKey = "OrientationMode";
         private static bool _useLocationServices;
         /// <summary>
         /// Stores the setting for whether we're using the emulator-based location services or
@@ -178,8 +178,8 @@ namespace CalibratedCompassApp
             var settings = IsolatedStorageSettings.ApplicationSettings;
 
             // Use location services key
-            if (settings.Contains(lastMessageKey))
-                UseLocationServices = (bool?)settings[lastMessageKey] ?? false;
+            if (settings.Contains(useLocationServicesKey))
+                UseLocationServices = (bool?)settings[useLocationServicesKey] ?? false;
             else
                 UseLocationServices = false;
 
@@ -189,8 +189,8 @@ namespace CalibratedCompassApp
                 // Default to IGRF
                 MagneticDeclinationModelValue = MagneticVariationModel.MagneticDeclinationModel.Offline_IGRF;
 
-            if (settings.Contains(orientationMode))
-                OrientationMode = (CompassDialControl.Orientation) (int?) settings[orientationMode];
+            if (settings.Contains(orientationModeKey))
+                OrientationMode = (CompassDialControl.Orientation) (int?) settings[orientationModeKey];
         }
 
         /// <summary>
@@ -201,20 +201,20 @@ namespace CalibratedCompassApp
         {
             var settings = IsolatedStorageSettings.ApplicationSettings;
             // Use location services key
-            if (settings.Contains(lastMessageKey))
-                settings[lastMessageKey] = UseLocationServices;
+            if (settings.Contains(useLocationServicesKey))
+                settings[useLocationServicesKey] = UseLocationServices;
             else
-                settings.Add(lastMessageKey, UseLocationServices);
+                settings.Add(useLocationServicesKey, UseLocationServices);
 
             if (settings.Contains(magneticVariationModelKey))
                 settings[magneticVariationModelKey] = (int) MagneticDeclinationModelValue;
             else
                 settings.Add(magneticVariationModelKey, (int) MagneticDeclinationModelValue);
 
-            if (settings.Contains(orientationMode))
-                settings[orientationMode] = (int) OrientationMode;
+            if (settings.Contains(orientationModeKey))
+                settings[orientationModeKey] = (int) OrientationMode;
             else
-                settings.Add(orientationMode, (int)OrientationMode);
+                settings.Add(orientationModeKey, (int)OrientationMode);
         }
     }
 }
