@@ -595,13 +595,13 @@ namespace CalibratedCompassApp
         /// button clears the correction instead, and both rebuild the labels because the correction
         /// is built into each label's point.
         /// </summary>
-        private void ApplicationBarIconButton_Click_SouthernSolstice(object sender, EventArgs e)
+        private void ApplicationBarIconButtonTrueNorth_Click(object sender, EventArgs e)
         {
             SetCompassCorrection();
             addSignPosts();
         }
 
-        private void ApplicationBarIconButton_Click_3(object sender, EventArgs e)
+        private void ApplicationBarIconButtonMagnetic_Click(object sender, EventArgs e)
         {
             compassCorrection = null;
             addSignPosts();

@@ -63,7 +63,7 @@ namespace CalibratedCompassApp
         /// <summary>
         /// Requests a new location fix, or offers to open settings when location use is off.
         /// </summary>
-        private void ApplicationBarIconButton_Click_1(object sender, EventArgs e)
+        private void ApplicationBarIconButtonLocation_Click(object sender, EventArgs e)
         {
             if (!App.UseLocationServices)
             {
