@@ -27,7 +27,7 @@ namespace CalibratedCompassApp
         /// This hides Grid.Visibility with new, so assignments made through the UIElement type skip
         /// this redirect to the wrapped element.
         /// </summary>
-        public System.Windows.Visibility Visibility 
+        public new System.Windows.Visibility Visibility 
         {
             get
             {
@@ -69,9 +69,9 @@ namespace CalibratedCompassApp
             }
         }
 
-        public ProjectedUiElement(Border b, Vector3 position) : this(position)
+        public ProjectedUiElement(Border border, Vector3 position) : this(position)
         {
-            this.Children.Add(b);
+            this.Children.Add(border);
         }
 
         public ProjectedUiElement(Vector3 position)
@@ -88,19 +88,19 @@ namespace CalibratedCompassApp
         /// Wraps an existing Path instead of a child. Visibility and translation are then applied
         /// to the path, not to this grid.
         /// </summary>
-        public ProjectedUiElement(Path sun, Vector3 position)
+        public ProjectedUiElement(Path path, Vector3 position)
             : this(position)
         {
             this.isExistingElement = true;
-            this.existingElement = sun;
+            this.existingElement = path;
 
-            this.Width = sun.Width;
-            this.Height = sun.Height;
+            this.Width = path.Width;
+            this.Height = path.Height;
 
-            sun.Visibility = System.Windows.Visibility.Collapsed;
+            path.Visibility = System.Windows.Visibility.Collapsed;
         }
 
-        internal void SetRotationTransform(Vector3 projected)
+        internal void SetTranslateTransform(Vector3 projected)
         {
             var transform = new TranslateTransform();
 
@@ -134,7 +134,7 @@ namespace CalibratedCompassApp
 
             this.Visibility = System.Windows.Visibility.Visible;
 
-            SetRotationTransform(projected);
+            SetTranslateTransform(projected);
         }
     }
 }
