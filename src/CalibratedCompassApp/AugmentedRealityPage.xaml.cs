@@ -269,7 +269,7 @@ namespace CalibratedCompassApp
                 stream.Seek(0, SeekOrigin.Begin);
 
                 var library = new MediaLibrary();
-                var filename = string.Format(title + ".jpg");
+                var filename = title + ".jpg";
                 library.SavePicture(filename, stream);
 
                 MessageBox.Show(title + @".jpg saving to your media library. Please wait a moment for this operation to complete.", "Screen Saved", MessageBoxButton.OK);
@@ -365,11 +365,11 @@ namespace CalibratedCompassApp
         private void addSignPosts()
         {
             // remove any signs already added
-            for (var index = (this.LayoutRoot as Grid).Children.Count - 1; index >= 0; index--)
+            for (var index = this.LayoutRoot.Children.Count - 1; index >= 0; index--)
             {
-                if (((this.LayoutRoot as Grid).Children[index] is Border) || ((this.LayoutRoot as Grid).Children[index] is Grid))
+                if ((this.LayoutRoot.Children[index] is Border) || (this.LayoutRoot.Children[index] is Grid))
                 {
-                    (this.LayoutRoot as Grid).Children.RemoveAt(index);
+                    this.LayoutRoot.Children.RemoveAt(index);
                 }
             }
             this.elements.Clear();
@@ -417,7 +417,7 @@ namespace CalibratedCompassApp
         {
             var line = new ProjectedLineUiElement(previousElement, element);
             line.ZIndex = 4;
-            (this.LayoutRoot as Grid).Children.Add(line);
+            this.LayoutRoot.Children.Add(line);
             this.elements.Add(line);
         }
 
@@ -448,8 +448,7 @@ namespace CalibratedCompassApp
         {
             if (compassCorrection != null)
             {
-                double results = ((bearing + compassCorrection.Value) % 360);
-                return results;
+                return (bearing + compassCorrection.Value) % 360;
             }
             return bearing;
         }
@@ -513,7 +512,7 @@ namespace CalibratedCompassApp
                 }
             }
 
-            (this.LayoutRoot as Grid).Children.Add(element);
+            this.LayoutRoot.Children.Add(element);
             this.elements.Add(element);
         }
 
@@ -542,7 +541,7 @@ namespace CalibratedCompassApp
 
             sun.Fill = new SolidColorBrush(foreColor);
 
-            (this.LayoutRoot as Grid).Children.Add(element);
+            this.LayoutRoot.Children.Add(element);
             this.elements.Add(element);
         }
 
@@ -573,7 +572,7 @@ namespace CalibratedCompassApp
                 textBlockBorder.CornerRadius = new CornerRadius(15);
             }
 
-            (this.LayoutRoot as Grid).Children.Add(element);
+            this.LayoutRoot.Children.Add(element);
             this.elements.Add(element);
         }
 

@@ -121,8 +121,7 @@ namespace CalibratedCompassApp.Controls
         {
             if (!calibrating)
             {
-                var magDeclinationText = magneticDeclination.ToString("0.0°");
-                this.magDeclinationTextBlock.Text = magDeclinationText;
+                this.magDeclinationTextBlock.Text = magneticDeclination.ToString("0.0°");
                 this.accuracyTextBlock.Text = "±" + this.headingAccuracy.ToString("0.0°");
 
                 // Lines are drawn from the grid centre with length equal to half the height;
@@ -132,21 +131,21 @@ namespace CalibratedCompassApp.Controls
 
                 this.magneticLine.X1 = x;
                 this.magneticLine.Y1 = y;
-                this.magneticLine.X2 = x - (y * Math.Sin((float)MathHelper.ToRadians((float)this.magneticHeading)));
-                this.magneticLine.Y2 = y - (y * Math.Cos((float)MathHelper.ToRadians((float)this.magneticHeading)));
+                this.magneticLine.X2 = x - (y * Math.Sin(MathHelper.ToRadians((float)this.magneticHeading)));
+                this.magneticLine.Y2 = y - (y * Math.Cos(MathHelper.ToRadians((float)this.magneticHeading)));
 
                 this.trueLine.X1 = x;
                 this.trueLine.Y1 = y;
-                this.trueLine.X2 = x - (y * Math.Sin((float)MathHelper.ToRadians((float)this.trueHeading)));
-                this.trueLine.Y2 = y - (y * Math.Cos((float)MathHelper.ToRadians((float)this.trueHeading)));
+                this.trueLine.X2 = x - (y * Math.Sin(MathHelper.ToRadians((float)this.trueHeading)));
+                this.trueLine.Y2 = y - (y * Math.Cos(MathHelper.ToRadians((float)this.trueHeading)));
 
                 var calculatedTrueHeading = this.trueHeading;
                 if (ActualMagneticDeclination.HasValue)
                 {
-                    // Both branches of the conditional are the same, so the result is trueHeading
-                    // - reported declination + ActualMagneticDeclination. Example: true 100,
-                    // reported 3, actual 10 gives 107; true 94, reported -6, actual 10 gives 110.
-                    calculatedTrueHeading = (((ActualMagneticDeclination.Value > 0 ? this.trueHeading - magneticDeclination : this.trueHeading - magneticDeclination) + ActualMagneticDeclination.Value)) % 360;
+                    // The result is trueHeading - reported declination + ActualMagneticDeclination.
+                    // Example: true 100, reported 3, actual 10 gives 107; true 94, reported -6,
+                    // actual 10 gives 110.
+                    calculatedTrueHeading = (this.trueHeading - magneticDeclination + ActualMagneticDeclination.Value) % 360;
                     // The correction is shared through App so other pages can apply the same
                     // offset.
                     App.CompassCorrection = ActualMagneticDeclination.Value - magneticDeclination;
@@ -158,8 +157,8 @@ namespace CalibratedCompassApp.Controls
                     }
                     this.calcTrueLine.X1 = x;
                     this.calcTrueLine.Y1 = y;
-                    this.calcTrueLine.X2 = x - (y * Math.Sin((float)MathHelper.ToRadians((float)calculatedTrueHeading)));
-                    this.calcTrueLine.Y2 = y - (y * Math.Cos((float)MathHelper.ToRadians((float)calculatedTrueHeading)));
+                    this.calcTrueLine.X2 = x - (y * Math.Sin(MathHelper.ToRadians((float)calculatedTrueHeading)));
+                    this.calcTrueLine.Y2 = y - (y * Math.Cos(MathHelper.ToRadians((float)calculatedTrueHeading)));
                     
                 }
 

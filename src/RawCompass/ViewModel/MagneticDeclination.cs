@@ -144,10 +144,10 @@ namespace RawCompass.ViewModel
                         OnlineIGRF(location);
                         return;
                     case MagneticVariationModel.MagneticDeclinationModel.Offline_IGRF:
-                        IGRF = Application.GetResourceStream(new Uri("Data/IGRF11.COF", UriKind.Relative)); ;
+                        IGRF = Application.GetResourceStream(new Uri("Data/IGRF11.COF", UriKind.Relative));
                         break;
                     case MagneticVariationModel.MagneticDeclinationModel.WMM:
-                        IGRF = Application.GetResourceStream(new Uri("Data/WMM2010.COF", UriKind.Relative)); ;
+                        IGRF = Application.GetResourceStream(new Uri("Data/WMM2010.COF", UriKind.Relative));
                         break;
                 }
                 // The model is built from the bundled coefficient file chosen above and evaluated
@@ -251,7 +251,7 @@ namespace RawCompass.ViewModel
                     this.DeclinationSv = declination_sv;
                 });
             }
-            catch (FormatException )
+            catch (FormatException)
             {
                 Deployment.Current.Dispatcher.BeginInvoke(() =>
                 {

@@ -24,7 +24,7 @@ namespace SolarCalculator.Sensors
         /// </summary>
         void compass_CurrentValueChanged(object sender, SensorReadingEventArgs<CompassReading> e)
         {
-            SensorReadingEventArgs<MockCompassReading> evt = new SensorReadingEventArgs<MockCompassReading>(); ;
+            SensorReadingEventArgs<MockCompassReading> evt = new SensorReadingEventArgs<MockCompassReading>();
             evt.SensorReading = new MockCompassReading(e.SensorReading, TrueNorthCorrection);
             RaiseValueChangedEvent(sender, evt);
         }

@@ -158,8 +158,7 @@ namespace SolarCalculator.Sensors
            // The step is between -0.9 and 1.1 degrees, so the simulated heading usually drifts
            // upward.
            var mh = Math.Sin((Math.PI * 5.0) * rnd.NextDouble()) + 0.1;
-           var magHeading = (lastCompassReading.MagneticHeading + mh + 360) % 360;
-           this.MagneticHeading = magHeading;
+           this.MagneticHeading = (lastCompassReading.MagneticHeading + mh + 360) % 360;
            this.SetTrueHeading();
            // Accuracy rises by 0.1 each tick and wraps back to 0 at 20, so the calibration display
            // cycles between passing and failing.
@@ -266,9 +265,9 @@ namespace SolarCalculator.Sensors
                magneticHeading += Turn(mockCompassReading.MagneticHeading, l.MagneticHeading);
                trueHeading += Turn(mockCompassReading.TrueHeading, l.TrueHeading);
            }
-           magneticHeading = (mockCompassReading.MagneticHeading + magneticHeading / (float)lastCompassReadings.Count + 360.0) % 360.0;
-           trueHeading = (mockCompassReading.TrueHeading + trueHeading / (float)lastCompassReadings.Count + 360.0) % 360.0;
-           var ret = new MockCompassReading(
+           magneticHeading = (mockCompassReading.MagneticHeading + magneticHeading / lastCompassReadings.Count + 360.0) % 360.0;
+           trueHeading = (mockCompassReading.TrueHeading + trueHeading / lastCompassReadings.Count + 360.0) % 360.0;
+           return new MockCompassReading(
                 magneticHeading,
                 trueHeading,
                 mockCompassReading.HeadingAccuracy,
@@ -276,7 +275,6 @@ namespace SolarCalculator.Sensors
                 mockCompassReading.Timestamp,
                 mockCompassReading.MagneticDeclination
            );
-           return ret;
        }
 
        public static MockCompassReading? LowPassFilter(MockCompassReading? lastCompassReading, MockCompassReading mockCompassReading)
@@ -287,7 +285,7 @@ namespace SolarCalculator.Sensors
            }
            // Each new heading moves a fifth of the way toward the last one, the short way across
            // north; the new reading's other values are kept.
-           var smooth = new MockCompassReading(
+           return new MockCompassReading(
                (mockCompassReading.MagneticHeading + 0.2 * Turn(mockCompassReading.MagneticHeading, lastCompassReading.Value.MagneticHeading) + 360.0) % 360.0,
                (mockCompassReading.TrueHeading + 0.2 * Turn(mockCompassReading.TrueHeading, lastCompassReading.Value.TrueHeading) + 360.0) % 360.0,
                mockCompassReading.HeadingAccuracy,
@@ -295,7 +293,6 @@ namespace SolarCalculator.Sensors
                mockCompassReading.Timestamp,
                mockCompassReading.MagneticDeclination
                );
-           return smooth;
        }
 
        /// <summary>The signed turn from one heading to another the short way, -180 to 180 degrees.</summary>
