@@ -250,16 +250,16 @@ namespace CalibratedCompassApp
                 buffer.CopyTo(previewBitmap.Pixels, 0);
                 previewBitmap.Invalidate();
 
-                var b = new WriteableBitmap(element, null);
-                WriteableBitmap bmp = new WriteableBitmap(b.PixelWidth, b.PixelHeight);
+                var overlay = new WriteableBitmap(element, null);
+                WriteableBitmap bmp = new WriteableBitmap(overlay.PixelWidth, overlay.PixelHeight);
                 
                 // Compositing order matters. The bitmap is first cleared to black, then the camera
                 // frame is stretched to the page size, then the rendered overlay is blitted on
                 // top. The VideoBrush does not appear in a WriteableBitmap render, so the camera
                 // frame has to be drawn in separately.
                 bmp.Clear(Colors.Black);
-                bmp.Blit(new Rect(0, 0, b.PixelWidth, b.PixelHeight), previewBitmap, new Rect(0, 0, previewBitmap.PixelWidth, previewBitmap.PixelHeight));
-                bmp.Blit(new Rect(0, 0, b.PixelWidth, b.PixelHeight), b, new Rect(0, 0, b.PixelWidth, b.PixelHeight));
+                bmp.Blit(new Rect(0, 0, overlay.PixelWidth, overlay.PixelHeight), previewBitmap, new Rect(0, 0, previewBitmap.PixelWidth, previewBitmap.PixelHeight));
+                bmp.Blit(new Rect(0, 0, overlay.PixelWidth, overlay.PixelHeight), overlay, new Rect(0, 0, overlay.PixelWidth, overlay.PixelHeight));
 
                 var stream = new MemoryStream();
                 // The JPEG is written at the page's own size with quality 100.

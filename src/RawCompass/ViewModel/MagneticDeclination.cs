@@ -135,7 +135,7 @@ namespace RawCompass.ViewModel
             // values stay in place.
             if (!Double.IsNaN(location.Latitude))
             {
-                StreamResourceInfo IGRF = null;
+                StreamResourceInfo coefficientFile = null;
                 switch (CalibratedCompassApp.App.MagneticDeclinationModelValue)
                 {
                     // The online model returns at once and the result arrives later through
@@ -144,15 +144,15 @@ namespace RawCompass.ViewModel
                         OnlineIGRF(location);
                         return;
                     case MagneticVariationModel.MagneticDeclinationModel.Offline_IGRF:
-                        IGRF = Application.GetResourceStream(new Uri("Data/IGRF11.COF", UriKind.Relative));
+                        coefficientFile = Application.GetResourceStream(new Uri("Data/IGRF11.COF", UriKind.Relative));
                         break;
                     case MagneticVariationModel.MagneticDeclinationModel.WMM:
-                        IGRF = Application.GetResourceStream(new Uri("Data/WMM2010.COF", UriKind.Relative));
+                        coefficientFile = Application.GetResourceStream(new Uri("Data/WMM2010.COF", UriKind.Relative));
                         break;
                 }
                 // The model is built from the bundled coefficient file chosen above and evaluated
                 // for today's date at the current position and altitude.
-                MagneticVariationModel model = new MagneticVariationModel(IGRF);
+                MagneticVariationModel model = new MagneticVariationModel(coefficientFile);
                 MagneticVariationModel.MAGVARRESULT result = model.Calc_MagVar(DateTime.Now, location.Latitude, location.Longitude, location.Altitude);
                 Declination = result.Declination.ToString();
                 DeclinationSv = result.DecChangeYear.ToString();

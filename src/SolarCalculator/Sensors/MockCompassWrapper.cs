@@ -157,8 +157,8 @@ namespace SolarCalculator.Sensors
        {
            // The step is between -0.9 and 1.1 degrees, so the simulated heading usually drifts
            // upward.
-           var mh = Math.Sin((Math.PI * 5.0) * rnd.NextDouble()) + 0.1;
-           this.MagneticHeading = (lastCompassReading.MagneticHeading + mh + 360) % 360;
+           var step = Math.Sin((Math.PI * 5.0) * rnd.NextDouble()) + 0.1;
+           this.MagneticHeading = (lastCompassReading.MagneticHeading + step + 360) % 360;
            this.SetTrueHeading();
            // Accuracy rises by 0.1 each tick and wraps back to 0 at 20, so the calibration display
            // cycles between passing and failing.
